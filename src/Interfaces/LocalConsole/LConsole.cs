@@ -156,6 +156,7 @@ namespace Khronos.LocalConsole
 					if(command.ToLower().Equals("exec"))
 					{
 						ExecuteFile(arguments);
+						return;
 					}
 					currentContext.HandleCommand(command.ToLower(), arguments);
 				}
