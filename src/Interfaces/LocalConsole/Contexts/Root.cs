@@ -25,13 +25,16 @@ namespace Khronos.LocalConsole.Contexts
 			if(command.ToLower().Equals("startglacier"))
 			{
 				if(!Process.GetProcessesByName("glacier2router").Length.Equals(0))
+				{
 					dataRoot.WriteLine("Process already exists");
+					return;
+				}
 
-				ProcessStartInfo psi = new ProcessStartInfo("glacier2router.exe", "--Ice.Config=config.glacier2");
+				ProcessStartInfo psi = new ProcessStartInfo("glacier2router", "--Ice.Config=config.glacier2");
 
 				psi.UseShellExecute = true;
 				psi.WindowStyle = ProcessWindowStyle.Minimized;
-				psi.WorkingDirectory = System.IO.Path.GetFullPath(@".\");
+				psi.WorkingDirectory = System.IO.Path.GetFullPath(".");
 
 				p.StartInfo = psi;
 
