@@ -46,11 +46,10 @@ namespace Khronos.Tests
 			process.StandardInput.Flush();
 		}
 
-		private string WaitFor(string text)
+		private void WaitFor(string text)
 		{
 			for(int i = 0;i < 200 && !Output.Contains(text);i++)
 				Thread.Sleep(100);
-			return Output;
 		}
 
 		// Types the lines (';' between them), then quit, and returns all that was printed
