@@ -88,13 +88,13 @@ namespace Khronos.Tests
 		public void RunsScriptFiles()
 		{
 			Write("autoexec.cfg", "echo from autoexec\n");
-			Write("test.cfg", "echo one;echo %who% // a comment\n// a comment line\ntest:%who%:bob:echo is bob:echo not bob\n"
+			Write("test.cfg", "echo one;echo %who% %n%/%n%/%n% // a comment\n// a comment line\ntest:%who%:bob:echo is bob:echo not bob\n"
 				+ "clrvar who;test:%who%:bob:echo is bob:echo not bob\ngoto 6\necho skipped\necho after goto;halt\necho after halt\n");
 
-			string o = Run("exec test.cfg;bob;alice;echo done");
+			string o = Run("exec test.cfg;bob;1;alice;echo done");
 
 			Assert.Contains("from autoexec\nEntering Root Context", o);
-			Assert.Contains("Root> one\nwho? bob \nis bob\nwho? not bob\nafter goto\nRoot> done", o);
+			Assert.Contains("Root> one\nwho? n? bob 1/1/1 \nis bob\nwho? not bob\nafter goto\nRoot> done", o);
 			Assert.DoesNotContain("skipped", o);
 			Assert.DoesNotContain("after halt", o);
 		}
@@ -154,9 +154,10 @@ namespace Khronos.Tests
 		[Fact]
 		public void ConnectsToTheLoginServer()
 		{
-			string o = Run("enter remotelogin;connect admin khronos;enter locallogin;start;enter remotelogin;connect admin khronos;mypermissions;users;echo next");
+			string o = Run("enter remotelogin;connect admin khronos;enter locallogin;start;enter remotelogin;connect admin khronos;mypermissions;users;echo next;destroy remotelogin;enter locallogin;users");
 
 			Assert.Contains("RLogin> Could not connect to login server. Reason: the login server is not running\n", o);
+			Assert.Contains("Root> \nLLogin> Accounts: 2\n", o); // destroying the remote context leaves the server running
 			Assert.Contains("RLogin> Successfully connected to login server\nRLogin> Your permissions are: Administrator\n\nRLogin> Accounts: 2\n", o);
 
 			output.Clear();
@@ -168,9 +169,10 @@ namespace Khronos.Tests
 		[Fact]
 		public void PlaysOnTheGameServer()
 		{
-			string o = Run("enter remotegame;connect ann pw;enter localgame;start;enter remotegame;connect ann pw;createchar Alice;selectchar Bob;selectchar Alice;"
+			string o = Run("enter remotegame;connect ann;createchar;connect ann pw;enter localgame;start;enter remotegame;connect ann pw;createchar Alice;selectchar Bob;selectchar Alice;"
 				+ "enter localgame;who;stop");
 
+			Assert.Contains("RGame> Usage: connect <user> <password>\nRGame> Usage: createchar <name>\n", o);
 			Assert.Contains("RGame> Could not connect", o.Replace("the game server is not running", "Could not connect"));
 			Assert.Contains("RGame> Connected.\nRGame> Received character. Name: Alice objectID: 0\n", o);
 			Assert.Contains("RGame> System.Exception: Couldn't select character", o);

@@ -232,6 +232,8 @@ namespace Khronos.LocalConsole
 
 								test = true;
 							}
+							else
+								test = false;
 
 						bool parse = false, skip = false;
 
@@ -249,7 +251,9 @@ namespace Khronos.LocalConsole
 										nvc.Add(command.Substring(start+1, (i-1-start)), System.Console.ReadLine());
 									}
 
-									command = command.Replace(command.Substring(start, i-start+1), nvc[command.Substring(start+1, (i-1-start))]);
+									string value = nvc[command.Substring(start+1, (i-1-start))];
+									command = command.Replace(command.Substring(start, i-start+1), value);
+									i = start + value.Length - 1; // go on after the value
 									parse = false;
 									skip  = true;
 								}
@@ -257,9 +261,10 @@ namespace Khronos.LocalConsole
 								if(!skip)
 								{
 									start = i;
-									skip  = false;
 									parse = true;
 								}
+
+								skip  = false;
 							}
 						}
 

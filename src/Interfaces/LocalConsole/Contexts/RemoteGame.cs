@@ -63,6 +63,12 @@ namespace Khronos.LocalConsole.Contexts
 
 			if(command.Equals("connect"))
 			{
+				if(args.Length < 2)
+				{
+					Console.WriteLine("Usage: connect <user> <password>");
+					return;
+				}
+
 				client.UserID = args[0];
 				client.Password = args[1];
 
@@ -116,6 +122,12 @@ namespace Khronos.LocalConsole.Contexts
 
 			if(command.Equals("createchar"))
 			{
+				if(args.Length == 0)
+				{
+					Console.WriteLine("Usage: createchar <name>");
+					return;
+				}
+
 				Character c = new Character();
 				c.Name = args[0];
 

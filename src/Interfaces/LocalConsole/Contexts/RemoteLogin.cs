@@ -94,8 +94,8 @@ namespace Khronos.LocalConsole.Contexts
 		{
 			if(entered)
 			{
-				dataRoot.LoginServer.Stop();
-				dataRoot.LoginServer = null;
+				dataRoot.RemoteConnection.Disconnect();
+				connected = false;
 			}
 		}
 	}
