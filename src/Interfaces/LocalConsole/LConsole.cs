@@ -124,7 +124,7 @@ namespace Khronos.LocalConsole
 				if(command.ToLower().Equals("quit"))
 				{
 					if(log.IsDebugEnabled)
-						log.Debug(("[Console] Quit by user"));
+						log.Debug("[Console] Quit by user");
 
 					running = false;
 					Stop();

@@ -49,7 +49,7 @@ namespace Khronos.Scripting
 			{
 				foreach(Diagnostic d in result.Diagnostics)
 					if(d.Severity == DiagnosticSeverity.Error)
-						if(log.IsErrorEnabled) log.Error("[Scripting] " + d.ToString());
+						if(log.IsErrorEnabled) log.Error("[Scripting] " + d);
 
 				return null;
 			}
